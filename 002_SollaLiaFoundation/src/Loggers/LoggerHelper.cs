@@ -1,0 +1,53 @@
+using System;
+using System.Net.Sockets;
+using UnityEngine;
+
+
+namespace SollaLia.Foundation.Loggers
+{
+    public static class LoggerHelper
+    {
+        /// <summary>
+        /// Example: "C:/Game/Player.cs" and "Move" give "[Player.Move]".
+        /// </summary>
+        public static string GetMethodName(string fileName, string methodName)
+        {
+            fileName = GetFileNameWithoutExtension(fileName);
+            return $"[{fileName}{Type.Delimiter}{methodName}]";
+        }
+
+        /// <summary>
+        /// Returns the text after the last backslash, slash or colon; only a ".cs" ending is
+        /// removed, any other extension stays.
+        /// </summary>
+        private static string GetFileNameWithoutExtension(string path)
+        {
+            if (path != null)
+            {
+                int length = path.Length;
+                int num = length;
+                while (--num >= 0)
+                {
+                    char c = path[num];
+                    if (c == '\\' || c == '/' || c == ':')
+                    {
+                        break;
+                    }
+                }
+
+                if (path.EndsWith(".cs"))
+                {
+                    // Example: "a/Foo.cs" has its last slash at 1, so length 8 gives Substring(2,
+                    // 3) = "Foo".
+                    return path.Substring(num + 1, length - num - 4);
+                }
+
+                return path.Substring(num + 1, length - num - 1);
+            }
+
+            // A null path gives null, which the caller's interpolation shows as nothing before the
+            // delimiter.
+            return null;
+        }
+    }
+}
