@@ -24,7 +24,7 @@ namespace FocusMELREMEX
             string curDir = AppDomain.CurrentDomain.BaseDirectory;
             int pid = 0;
 
-            string pidpath = curDir + "/MELREMEXUpdateID.log";
+            string pidpath = curDir + "/BelveDorID.log";
 
             if (File.Exists(pidpath))
             {
