@@ -67,6 +67,7 @@ namespace SollaLia.Foundation.Loggers
         [Conditional("DEBUG")]
         public virtual void Debug(string formatMessage, params object[] formatArgs)
         {
+            Debug(string.Format(formatMessage, formatArgs));
         }
 
         /// <summary>
@@ -232,6 +233,7 @@ namespace SollaLia.Foundation.Loggers
             {
                 for (int i = 0; i < Loggers.Count; i++)
                 {
+                    Loggers[i].Debug(message);
                 }
             }
 
@@ -263,6 +265,7 @@ namespace SollaLia.Foundation.Loggers
             {
                 for (int i = 0; i < Loggers.Count; i++)
                 {
+                    Loggers[i].Debug(message, formatArgs);
                 }
             }
 

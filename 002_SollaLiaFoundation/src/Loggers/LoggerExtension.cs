@@ -27,6 +27,7 @@ namespace SollaLia.Foundation.Loggers
         [Conditional("DEBUG")]
         public static void FuncDebug(this LoggerBase logger, string message, string sourceFile = "", string caller = "")
         {
+            logger.Debug(message);
         }
 
         /// <summary>

@@ -1,5 +1,41 @@
+using System;
+
 namespace SollaLia.Foundation.StatePattern
 {
+    /// <summary>
+    /// 转移条件
+    /// </summary>
+    public interface ICondition
+    {
+        bool Test(StateMachine stateMachine, State nextState, object data);
+    }
+
+    /// <summary>
+    /// 转移发生时收到通知的条件
+    /// </summary>
+    public interface IConditionEvent
+    {
+        void OnTransition(StateMachine stateMachine, State transition, object data);
+    }
+
+    /// <summary>
+    /// 闭包条件
+    /// </summary>
+    public class FuncCondition : ICondition
+    {
+        private Func<bool> _func;
+
+        public FuncCondition(Func<bool> func)
+        {
+            _func = func;
+        }
+
+        public bool Test(StateMachine stateMachine, State nextState, object data)
+        {
+            return _func();
+        }
+    }
+
     public class TrueCondition : ICondition
     {
         public bool Test(StateMachine stateMachine, State nextState, object data)
