@@ -44,7 +44,7 @@ namespace AlleMex
             this.ClientBrowser.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(this.ClientBrowser_DocumentCompleted);
             // Release builds hide the server choice and the account/password login. Other builds
             // list the test server first (index 0) and the formal server second (index 1).
-            if (ControlMgr.Instance.GetStartType() == StartTypeDef.release)
+            if (ControlMgr.Instance.GetStartType() == StartType.Beta)
             {
                 this.SrvTypeCB.Visible = false;
                 this.OldAccountLoingVisable(false);
@@ -93,7 +93,7 @@ namespace AlleMex
             {
                 if (Sender.Equals(this.MoloBtn))
                 {
-                    if (ControlMgr.Instance.GetStartType() == StartTypeDef.release)
+                    if (ControlMgr.Instance.GetStartType() == StartType.Beta)
                     {
                         this.OpenMolo();
                     }
@@ -206,7 +206,7 @@ namespace AlleMex
         /// </summary>
         private void OpenMolo()
         {
-            if (ControlMgr.Instance.GetStartType() == StartTypeDef.release)
+            if (ControlMgr.Instance.GetStartType() == StartType.Beta)
             {
                 ControlMgr.Instance.SetLoginType(LoginType.Molo);
 

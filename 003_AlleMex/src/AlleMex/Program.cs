@@ -283,7 +283,7 @@ namespace AlleMex {
 				return;
 			}
 
-			if (m_ChkResult == CheckResult.Error) {
+			if (m_ChkResult == CheckResult.Update) {
 				CheckUpdateProcExist();
 				if (!m_FileDLMgr.GetDlFilesInfoData(ref m_VerCheckMgr.m_AllUpdateVer)) {
 					Program.m_AlleMex.CloseUpdate(UpdateResult.Fail, "Không thể kết nối danh sách tệp tải xuống!");
