@@ -13,7 +13,7 @@ hosts="cdn.game-mirror.example mirror01.game-mirror.example beta12.game-mirror.e
 grep -q "m1.molo.gs" /etc/hosts || echo "127.0.0.1 $hosts" >> /etc/hosts
 
 if [ ! -f "$state/server.key" ]; then
-  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=AlleMex stand-in CA" \
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=AlleMex stand-in CA $(date +%s)" \
     -keyout "$state/ca.key" -out "$state/ca.crt" 2>/dev/null
   openssl req -newkey rsa:2048 -nodes -subj "/CN=m1.molo.gs" \
     -keyout "$state/server.key" -out "$state/server.csr" 2>/dev/null
