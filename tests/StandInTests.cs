@@ -184,4 +184,17 @@ public class StandInTests
         foreach (Process app in Process.GetProcessesByName("moLoApp")) app.Kill();
         Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\moLo領航員");
     }
+    [Fact]
+    public void DownloadsFailOnAWrongMD5AndFallToTheNextMirror()
+    {
+        var downloader = new Downloader.WWWDownloader();
+        downloader.AddUrlPath("http://127.0.0.1:1/");
+        downloader.AddUrlPath("http://mirror01.game-mirror.example/RentetiaGlobal/RentetiaVietnam/Release/Windows/MELREMEX/");
+        string path = LauncherTests.NewAppPath() + "notes.txt";
+        string md5 = FileMgr.GetFileMD5(Mirror + "data/notes.txt");
+        Assert.Equal("", downloader.DownloadFileAsync("data/notes.txt", path, "notes.txt", md5));
+        Assert.Equal(File.ReadAllBytes(Mirror + "data/notes.txt"), File.ReadAllBytes(path));
+        Assert.NotEqual("", downloader.DownloadFileAsync("data/notes.txt", path, "notes.txt", md5.ToLower()));
+        Assert.NotEqual("", downloader.DownloadFile("data/notes.txt", path, "0" + md5.Substring(1)));
+    }
 }
