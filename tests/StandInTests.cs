@@ -70,7 +70,7 @@ public class StandInTests
         }
     }
 
-    private static LoginForm ShowLogin(global::AlleMex.AlleMex window)
+    private static LoginForm ShowLogin()
     {
         ControlMgr.Instance.SetIPCountry();
         var login = new LoginForm();
@@ -103,7 +103,7 @@ public class StandInTests
     public void GuestLoginStartsTheGameWithTheCountryFromTheGeoService()
     {
         var window = Install("Beta");
-        var login = ShowLogin(window);
+        var login = ShowLogin();
         Assert.False(Field<ComboBox>(login, "SrvTypeCB").Visible);
         Click(Field<UserComponent.ImgButton>(login, "GuestBtn"));
         Assert.Equal("TW_SERVER" + Split + "Guest" + Split + "Guest" + Split + "VN -force-d3d11", GameArguments());
@@ -115,7 +115,7 @@ public class StandInTests
     public void AccountLoginOnTheTestServerStartsTheGame()
     {
         var window = Install("IR");
-        var login = ShowLogin(window);
+        var login = ShowLogin();
         Assert.True(Field<TextBox>(login, "AccountInput").Visible);
         Field<TextBox>(login, "AccountInput").Text = "abc";
         Field<TextBox>(login, "PswInput").Text = "pw";
@@ -128,7 +128,7 @@ public class StandInTests
     public void MoloWebLoginOnTheFormalServerUsesTheSignInServicesAnswer()
     {
         var window = Install("IR");
-        var login = ShowLogin(window);
+        var login = ShowLogin();
         Field<ComboBox>(login, "SrvTypeCB").SelectedIndex = 1;
         Assert.False(Field<TextBox>(login, "AccountInput").Visible);
         Click(Field<UserComponent.ImgButton>(login, "MoloBtn"));
@@ -158,7 +158,7 @@ public class StandInTests
     {
         var window = Install("Editor");
         window.Show();
-        var login = ShowLogin(window);
+        var login = ShowLogin();
         window.Hide();
         login.Location = new System.Drawing.Point(30, 40);
         Field<Button>(login, "CloseBtn").PerformClick();
@@ -177,7 +177,7 @@ public class StandInTests
         var entry = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\moLo領航員");
         entry.SetValue("InstallLocation", dir);
         entry.SetValue("DisplayExe", "moLoApp");
-        var login = ShowLogin(window);
+        var login = ShowLogin();
         Click(Field<UserComponent.ImgButton>(login, "MoloBtn"));
         Assert.Equal(LoginType.Molo, ControlMgr.Instance.GetLoginType());
         Pump(() => Process.GetProcessesByName("moLoApp").Length > 0);

@@ -1,9 +1,7 @@
 using System;
 using System.ComponentModel;
-using System.Drawing;
 using System.Windows.Forms;
 using UserComponent;
-using AlleMex.Properties;
 
 namespace AlleMex
 {
