@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -196,5 +198,60 @@ public class StandInTests
         Assert.Equal(File.ReadAllBytes(Mirror + "data/notes.txt"), File.ReadAllBytes(path));
         Assert.NotEqual("", downloader.DownloadFileAsync("data/notes.txt", path, "notes.txt", md5.ToLower()));
         Assert.NotEqual("", downloader.DownloadFile("data/notes.txt", path, "0" + md5.Substring(1)));
+
+        // The FTP downloader: a mirror whose connection drops halfway leaves the file free for the next.
+        var ftp = new Downloader.FTPDownloader();
+        int port = ServeFtp(File.ReadAllBytes(Mirror + "data/notes.txt"));
+        ftp.AddUrlPath("ftp://127.0.0.1:" + port + "/broken/");
+        ftp.AddUrlPath("ftp://127.0.0.1:" + port + "/");
+        File.Delete(path);
+        Assert.Equal("", ftp.DownloadFile("data/notes.txt", path, "notes.txt", md5));
+        Assert.Equal(File.ReadAllBytes(Mirror + "data/notes.txt"), File.ReadAllBytes(path));
+    }
+
+    // An FTP mirror on 127.0.0.1 that serves one file at any path, and resets the connections halfway
+    // through a download under broken/.
+    private static int ServeFtp(byte[] data)
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        new Thread(() => { while (true) FtpSession(listener.AcceptTcpClient(), data); }) { IsBackground = true }.Start();
+        return ((IPEndPoint)listener.LocalEndpoint).Port;
+    }
+
+    private static void FtpSession(TcpClient client, byte[] data)
+    {
+        using (client)
+        {
+            var reader = new StreamReader(client.GetStream());
+            var writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
+            TcpListener passive = null;
+            writer.WriteLine("220 ready");
+            for (string line; (line = reader.ReadLine()) != null && !line.StartsWith("QUIT");)
+            {
+                if (line.StartsWith("SIZE")) writer.WriteLine("213 " + data.Length);
+                else if (line.StartsWith("PASV"))
+                {
+                    passive = new TcpListener(IPAddress.Loopback, 0);
+                    passive.Start();
+                    int port = ((IPEndPoint)passive.LocalEndpoint).Port;
+                    writer.WriteLine("227 Passive (127,0,0,1," + (port >> 8) + "," + (port & 255) + ")");
+                }
+                else if (line.StartsWith("RETR"))
+                {
+                    writer.WriteLine("150 sending");
+                    bool broken = line.Contains("broken/");
+                    using (Socket socket = passive.AcceptSocket())
+                    {
+                        socket.Send(data, broken ? data.Length / 2 : data.Length, SocketFlags.None);
+                        if (broken) socket.LingerState = client.LingerState = new LingerOption(true, 0);
+                    }
+                    passive.Stop();
+                    if (broken) return;
+                    writer.WriteLine("226 sent");
+                }
+                else writer.WriteLine(line.StartsWith("USER") ? "331 password" : line.StartsWith("PASS") ? "230 in" : line.StartsWith("PWD") ? "257 \"/\"" : "200 ok");
+            }
+        }
     }
 }

@@ -58,6 +58,7 @@ namespace Downloader
                     while ((Length = ResStream.Read(Buffer, 0, Buffer.Length)) > 0)
                         MemString.Write(Buffer, 0, Length);
                     Result = Encoding.UTF8.GetString(MemString.ToArray()).Trim();
+                    ResStream.Dispose(); FTPRes.Close();
                 }
                 catch (Exception e)
                 {
@@ -85,6 +86,8 @@ namespace Downloader
             string TempPath = FileFullPath;
             while (m_CurUrlIndex < m_AllUrl.Count)
             {
+                FtpWebRequest DlRequest = null;
+                FileStream xxx = null;
                 try
                 {
                     m_Percentage = 0;
@@ -95,16 +98,18 @@ namespace Downloader
                     SizeRequest.Credentials = new NetworkCredential("anonymous", "");
                     SizeRequest.UseBinary = true;
                     SizeRequest.KeepAlive = true;
-                    m_FileSize = (SizeRequest.GetResponse() as FtpWebResponse).ContentLength;
+                    FtpWebResponse SizeRes = SizeRequest.GetResponse() as FtpWebResponse;
+                    m_FileSize = SizeRes.ContentLength;
+                    SizeRes.Close();
 
-                    FtpWebRequest DlRequest = WebRequest.Create(FileFullUrl) as FtpWebRequest;
+                    DlRequest = WebRequest.Create(FileFullUrl) as FtpWebRequest;
                     DlRequest.Method = WebRequestMethods.Ftp.DownloadFile;
                     DlRequest.Credentials = new NetworkCredential("anonymous", "");
                     DlRequest.UseBinary = true;
                     DlRequest.UsePassive = true;
                     Stream ResStream = (DlRequest.GetResponse() as FtpWebResponse).GetResponseStream();
                     // File Download
-                    FileStream xxx = new FileStream(TempPath, FileMode.Create);
+                    xxx = new FileStream(TempPath, FileMode.Create);
                     byte[] Buffer = new byte[1024];
                     int Length = 0;
                     while (true)
@@ -139,6 +144,8 @@ namespace Downloader
                 catch (Exception e)
                 {
                     ErrorCode = e.Message;
+                    xxx?.Dispose();
+                    DlRequest?.Abort();
                 }
                 if (string.IsNullOrEmpty(ErrorCode))
                     break;
