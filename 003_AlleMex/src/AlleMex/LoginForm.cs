@@ -99,9 +99,10 @@ namespace AlleMex
                     }
                     else
                     {
-                        // Non-release builds use the web code flow on a worker thread, so the
-                        // network waits do not block the form.
+                        // Non-release builds use the web code flow on a background worker thread,
+                        // so the network waits neither block the form nor keep the process alive.
                         this.m_Thread = new Thread(new ThreadStart(this.OpenMoloWeb));
+                        this.m_Thread.IsBackground = true;
                         this.m_Thread.Start();
                     }
                 }
@@ -216,11 +217,13 @@ namespace AlleMex
                 if( null != rs)
                 {
                     rs.GetSubKeyNames();
+                    rs.Close();
                     rs = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(RSPath);
                     if (null != rs)
                     {
                         var InstallLocation = Convert.ToString(rs.GetValue("InstallLocation"));
                         var DisplayExe = Convert.ToString(rs.GetValue("DisplayExe"));
+                        rs.Close();
                         if (!string.IsNullOrEmpty(InstallLocation) && !string.IsNullOrEmpty(DisplayExe))
                         {
                             System.Diagnostics.Process.Start(InstallLocation + @"\" + DisplayExe);
@@ -248,22 +251,22 @@ namespace AlleMex
            {
                // A reply is accepted only as exactly two tab-separated fields with "1" first. For
                // example, "1\tXYZ" splits into ["1", "XYZ"] and XYZ is used as the code. Any other
-               // shape is dropped without a message.
+               // shape, or a reply after this form was closed, is dropped without a message.
                string[] RData = Result.Success.Split(new char[]
 				{
 					'\t'
 				});
-               if (RData.Length == 2 && RData[0] == "1")
+               if (RData.Length == 2 && RData[0] == "1" && !base.IsDisposed)
                {
                    Result.Clear();
                    ControlMgr.Instance.SetLoginType(LoginType.MoloWeb);
-                   // Visibility changes must run on the UI thread because this method runs on a
-                   // worker thread, so the switch to the browser view is marshalled with Invoke.
+                   // Controls must be used on the UI thread because this method runs on a worker
+                   // thread, so the switch to the browser view and its page are marshalled with Invoke.
                    base.Invoke(new MethodInvoker(() =>
                 {
                     this.SwitchLoginTypeFormVisible(false);
+                    this.ClientBrowser.Navigate("https://m1.molo.gs/login.html?MoLoCode=" + RData[1]);
                 }));
-                   this.ClientBrowser.Navigate("https://m1.molo.gs/login.html?MoLoCode=" + RData[1]);
                    Result = ControlMgr.Instance.m_WebMgr.Post("https://m1.molo.gs/moloconn", "MoLoCode=" + RData[1], 120000, "");
                    // Waits by polling every 10 ms until the Post result reports IsDone, which
                    // keeps this worker thread busy for the whole wait.
