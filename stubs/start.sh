@@ -7,13 +7,13 @@ set -euo pipefail
 root="$(cd "$(dirname "$0")/.." && pwd)"
 app="$root/.run/app"
 
-dotnet build "$root/003_AlleMex" -v q -nologo
-dotnet build "$root/001_FocusMELREMEX" -v q -nologo
+dotnet build "$root/AlleMex" -v q -nologo
+dotnet build "$root/FocusMELREMEX" -v q -nologo
 bash "$root/stubs/servers.sh"
 
 mkdir -p "$app/update" "$app/RentetiaGameClassic/classic/run"
-cp "$root"/003_AlleMex/bin/Debug/net48/* "$app/"
-cp "$root"/001_FocusMELREMEX/bin/Debug/net48/{FocusMELREMEX.exe,libuser32.so} "$app/"
+cp "$root"/AlleMex/bin/Debug/net48/* "$app/"
+cp "$root"/FocusMELREMEX/bin/Debug/net48/{FocusMELREMEX.exe,libuser32.so} "$app/"
 cp --remove-destination "$root/stubs/game/bin/MELREMEX.exe" "$app/"
 cp --remove-destination "$root/stubs/game/bin/MELREMEX.exe" "$app/RentetiaGameClassic/classic/run/"
 [ -f "$app/update/check.ini" ] || cp "$root/stubs/installed/update/check.ini" "$app/update/"
