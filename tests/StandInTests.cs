@@ -121,7 +121,7 @@ public class StandInTests
         Assert.True(Field<TextBox>(login, "AccountInput").Visible);
         Field<TextBox>(login, "AccountInput").Text = "abc";
         Field<TextBox>(login, "PswInput").Text = "pw";
-        Field<Button>(login, "OALoingBtn").PerformClick();
+        Field<Button>(login, "OALoginBtn").PerformClick();
         Assert.Equal("TW_TEST" + Split + "OldAccount" + Split + "abc pw" + Split + "VN -force-d3d11", GameArguments());
         login.Dispose();
     }

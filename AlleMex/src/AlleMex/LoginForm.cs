@@ -18,13 +18,13 @@ namespace AlleMex
         private PictureBox LoginTypeForm;
         private WebBrowser ClientBrowser;
         private Thread m_Thread;
-        private ImgButton ColseWebBtn;
+        private ImgButton CloseWebBtn;
         private ComboBox SrvTypeCB;
         private Label AccountLb;
         private Label PswLb;
         private TextBox AccountInput;
         private TextBox PswInput;
-        private Button OALoingBtn;
+        private Button OALoginBtn;
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.Timer UITick;
         private bool m_FromCloseBtn;
@@ -39,7 +39,7 @@ namespace AlleMex
             this.FbBtn.Click += new EventHandler(this.OnBtnClick);
             this.MoloBtn.Click += new EventHandler(this.OnBtnClick);
             this.GuestBtn.Click += new EventHandler(this.OnBtnClick);
-            this.ColseWebBtn.Click += new EventHandler(this.OnBtnClick);
+            this.CloseWebBtn.Click += new EventHandler(this.OnBtnClick);
             this.CloseBtn.Click += new EventHandler(this.OnBtnClick);
             this.ClientBrowser.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(this.ClientBrowser_DocumentCompleted);
             // Release builds hide the server choice and the account/password login. Other builds
@@ -47,7 +47,7 @@ namespace AlleMex
             if (ControlMgr.Instance.GetStartType() == StartType.Beta)
             {
                 this.SrvTypeCB.Visible = false;
-                this.OldAccountLoingVisable(false);
+                this.OldAccountLoginVisible(false);
             }
             else
             {
@@ -55,15 +55,13 @@ namespace AlleMex
                     "測試SERVER",
                     "正式SERVER"
                 };
-                ComboBox.ObjectCollection itemsx3CC = this.SrvTypeCB.Items;
-                object[] itemsx3DD = items;
-                itemsx3CC.AddRange(itemsx3DD);
+                this.SrvTypeCB.Items.AddRange(items);
                 // The handler is attached before SelectedIndex is set to 0, so it fires once at
                 // load. That selects TW_TEST and shows the account fields. Reversing these two
                 // lines would leave both unset.
                 this.SrvTypeCB.SelectedIndexChanged += new EventHandler(this.OnSrvTypeSelectIndexChanged);
                 this.SrvTypeCB.SelectedIndex = 0;
-                this.OALoingBtn.Click += new EventHandler(this.OnBtnClick);
+                this.OALoginBtn.Click += new EventHandler(this.OnBtnClick);
             }
         }
 
@@ -115,7 +113,7 @@ namespace AlleMex
                     }
                     else
                     {
-                        if (Sender.Equals(this.ColseWebBtn))
+                        if (Sender.Equals(this.CloseWebBtn))
                         {
                             ControlMgr.Instance.SetLoginType(LoginType.None);
                             // Clearing the flag stops the timer from reading the page that was
@@ -133,7 +131,7 @@ namespace AlleMex
                             }
                             else
                             {
-                                if (Sender.Equals(this.OALoingBtn))
+                                if (Sender.Equals(this.OALoginBtn))
                                 {
                                     if( string.IsNullOrEmpty(this.AccountInput.Text))
                                     {
@@ -170,16 +168,16 @@ namespace AlleMex
             this.GuestBtn.Visible = bVisible;
             this.CloseBtn.Visible = bVisible;
             this.ClientBrowser.Visible = !bVisible;
-            this.ColseWebBtn.Visible = !bVisible;
+            this.CloseWebBtn.Visible = !bVisible;
         }
 
-        private void OldAccountLoingVisable(bool bVisible)
+        private void OldAccountLoginVisible(bool bVisible)
         {
             this.AccountLb.Visible = bVisible;
             this.PswLb.Visible = bVisible;
             this.AccountInput.Visible = bVisible;
             this.PswInput.Visible = bVisible;
-            this.OALoingBtn.Visible = bVisible;
+            this.OALoginBtn.Visible = bVisible;
         }
 
         /// <summary>
@@ -191,12 +189,12 @@ namespace AlleMex
             if (combox.SelectedIndex == 0)
             {
                 ControlMgr.Instance.SetSrvType(SrvType.TW_TEST);
-                OldAccountLoingVisable(true);
+                OldAccountLoginVisible(true);
             }
             else if (combox.SelectedIndex == 1)
             {
                 ControlMgr.Instance.SetSrvType(SrvType.TW_SERVER);
-                OldAccountLoingVisable(false);
+                OldAccountLoginVisible(false);
             }
         }
 
@@ -241,8 +239,7 @@ namespace AlleMex
         }
 
         private void OpenMoloWeb() {
-           WebResult Result = default(WebResult);
-           Result = ControlMgr.Instance.m_WebMgr.Get("https://m1.molo.gs/Getmolocode?Language=TW&Category=Login&Region=886&ServiceName=星城Online", 30000);
+           WebResult Result = ControlMgr.Instance.m_WebMgr.Get("https://m1.molo.gs/Getmolocode?Language=TW&Category=Login&Region=886&ServiceName=星城Online", 30000);
            if (!string.IsNullOrEmpty(Result.Error))
            {
                MessageBox.Show(Result.Error);
@@ -307,10 +304,10 @@ namespace AlleMex
                 string HtmlToken = string.Empty;
                 try
                 {
-                    HtmlElement emeThree = this.ClientBrowser.Document.GetElementById("Token");
-                    if (emeThree != null)
+                    HtmlElement TokenElement = this.ClientBrowser.Document.GetElementById("Token");
+                    if (TokenElement != null)
                     {
-                        HtmlToken = emeThree.InnerText;
+                        HtmlToken = TokenElement.InnerText;
                         if (!string.IsNullOrEmpty(HtmlToken) && HtmlToken.Length > 0)
                         {
                             ControlMgr.Instance.WriteLoginInfo(HtmlToken);
@@ -345,14 +342,14 @@ namespace AlleMex
             this.PswLb = new Label();
             this.AccountInput = new TextBox();
             this.PswInput = new TextBox();
-            this.OALoingBtn = new Button();
+            this.OALoginBtn = new Button();
             this.UITick = new System.Windows.Forms.Timer(components);
-            this.ColseWebBtn = new ImgButton();
+            this.CloseWebBtn = new ImgButton();
             this.GuestBtn = new ImgButton();
             this.MoloBtn = new ImgButton();
             this.FbBtn = new ImgButton();
             ((ISupportInitialize)LoginTypeForm).BeginInit();
-            ((ISupportInitialize)ColseWebBtn).BeginInit();
+            ((ISupportInitialize)CloseWebBtn).BeginInit();
             ((ISupportInitialize)GuestBtn).BeginInit();
             ((ISupportInitialize)MoloBtn).BeginInit();
             ((ISupportInitialize)FbBtn).BeginInit();
@@ -413,32 +410,32 @@ namespace AlleMex
             this.PswInput.TabIndex = 14;
             this.PswInput.UseSystemPasswordChar = true;
             this.PswInput.WordWrap = false;
-            this.OALoingBtn.BackColor = System.Drawing.Color.SkyBlue;
-            this.OALoingBtn.Font = new System.Drawing.Font("新細明體", 12f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 136);
-            this.OALoingBtn.ForeColor = System.Drawing.Color.Navy;
-            this.OALoingBtn.Location = new System.Drawing.Point(470, 52);
-            this.OALoingBtn.Name = "OALoingBtn";
-            this.OALoingBtn.Size = new System.Drawing.Size(64, 28);
-            this.OALoingBtn.TabIndex = 15;
-            this.OALoingBtn.Text = "登入";
-            this.OALoingBtn.UseVisualStyleBackColor = false;
+            this.OALoginBtn.BackColor = System.Drawing.Color.SkyBlue;
+            this.OALoginBtn.Font = new System.Drawing.Font("新細明體", 12f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 136);
+            this.OALoginBtn.ForeColor = System.Drawing.Color.Navy;
+            this.OALoginBtn.Location = new System.Drawing.Point(470, 52);
+            this.OALoginBtn.Name = "OALoginBtn";
+            this.OALoginBtn.Size = new System.Drawing.Size(64, 28);
+            this.OALoginBtn.TabIndex = 15;
+            this.OALoginBtn.Text = "登入";
+            this.OALoginBtn.UseVisualStyleBackColor = false;
             this.UITick.Enabled = true;
             this.UITick.Interval = 33;
             this.UITick.Tick += new EventHandler(this.UITick_Tick);
-            this.ColseWebBtn.BackgroundImageLayout = ImageLayout.Stretch;
-            this.ColseWebBtn.Cursor = Cursors.Hand;
-            this.ColseWebBtn.DisableImg = null;
-            this.ColseWebBtn.HoverImg = null;
-            this.ColseWebBtn.Image = global::AlleMex.Properties.Resources.close_1;
-            this.ColseWebBtn.Location = new System.Drawing.Point(636, 105);
-            this.ColseWebBtn.Name = "ColseWebBtn";
-            this.ColseWebBtn.Normalmg = null;
-            this.ColseWebBtn.PressedImg = null;
-            this.ColseWebBtn.Size = new System.Drawing.Size(24, 24);
-            this.ColseWebBtn.TabIndex = 9;
-            this.ColseWebBtn.TabStop = false;
-            this.ColseWebBtn.UIParent = this;
-            this.ColseWebBtn.Visible = false;
+            this.CloseWebBtn.BackgroundImageLayout = ImageLayout.Stretch;
+            this.CloseWebBtn.Cursor = Cursors.Hand;
+            this.CloseWebBtn.DisableImg = null;
+            this.CloseWebBtn.HoverImg = null;
+            this.CloseWebBtn.Image = global::AlleMex.Properties.Resources.close_1;
+            this.CloseWebBtn.Location = new System.Drawing.Point(636, 105);
+            this.CloseWebBtn.Name = "CloseWebBtn";
+            this.CloseWebBtn.Normalmg = null;
+            this.CloseWebBtn.PressedImg = null;
+            this.CloseWebBtn.Size = new System.Drawing.Size(24, 24);
+            this.CloseWebBtn.TabIndex = 9;
+            this.CloseWebBtn.TabStop = false;
+            this.CloseWebBtn.UIParent = this;
+            this.CloseWebBtn.Visible = false;
             this.GuestBtn.Cursor = Cursors.Hand;
             this.GuestBtn.DisableImg = null;
             this.GuestBtn.HoverImg = null;
@@ -476,13 +473,13 @@ namespace AlleMex
             base.AutoScaleMode = AutoScaleMode.Font;
             this.BackgroundImageLayout = ImageLayout.Stretch;
             base.ClientSize = new System.Drawing.Size(790, 588);
-            base.Controls.Add(this.OALoingBtn);
+            base.Controls.Add(this.OALoginBtn);
             base.Controls.Add(this.PswInput);
             base.Controls.Add(this.AccountInput);
             base.Controls.Add(this.PswLb);
             base.Controls.Add(this.AccountLb);
             base.Controls.Add(this.SrvTypeCB);
-            base.Controls.Add(this.ColseWebBtn);
+            base.Controls.Add(this.CloseWebBtn);
             base.Controls.Add(this.GuestBtn);
             base.Controls.Add(this.MoloBtn);
             base.Controls.Add(this.FbBtn);
@@ -499,7 +496,7 @@ namespace AlleMex
             base.FormClosed += new FormClosedEventHandler(this.LoginType_FormClosed);
             base.Load += new EventHandler(this.LoginType_Load);
             ((ISupportInitialize)LoginTypeForm).EndInit();
-            ((ISupportInitialize)ColseWebBtn).EndInit();
+            ((ISupportInitialize)CloseWebBtn).EndInit();
             ((ISupportInitialize)GuestBtn).EndInit();
             ((ISupportInitialize)MoloBtn).EndInit();
             ((ISupportInitialize)FbBtn).EndInit();
