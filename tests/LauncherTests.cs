@@ -79,7 +79,7 @@ public class LauncherTests
     [Fact]
     public void ImgButtonImagesFollowTheMouseUntilDisabled()
     {
-        var button = new Probe { Normalmg = new Bitmap(1, 1), HoverImg = new Bitmap(1, 1), PressedImg = new Bitmap(1, 1), DisableImg = new Bitmap(1, 1) };
+        var button = new Probe { NormalImg = new Bitmap(1, 1), HoverImg = new Bitmap(1, 1), PressedImg = new Bitmap(1, 1), DisableImg = new Bitmap(1, 1) };
         button.MouseIn();
         Assert.Same(button.HoverImg, button.Image);
         button.Down();
@@ -87,7 +87,7 @@ public class LauncherTests
         button.Up();
         Assert.Same(button.HoverImg, button.Image);
         button.MouseOut();
-        Assert.Same(button.Normalmg, button.Image);
+        Assert.Same(button.NormalImg, button.Image);
         button.SetStatus(BtnStatus.Disable);
         button.MouseIn();
         Assert.Same(button.DisableImg, button.Image);

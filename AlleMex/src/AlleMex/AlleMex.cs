@@ -173,7 +173,7 @@ namespace AlleMex
             this.UITick.Enabled = true;
             this.UITick.Interval = 33;
             this.UITick.Tick += new EventHandler(this.UITick_Tick);
-            this.StartBtn.Normalmg = global::AlleMex.Properties.Resources.btn03_1;
+            this.StartBtn.NormalImg = global::AlleMex.Properties.Resources.btn03_1;
             this.StartBtn.HoverImg = global::AlleMex.Properties.Resources.btn03_2;
             this.StartBtn.PressedImg = global::AlleMex.Properties.Resources.btn03_3;
             this.StartBtn.DisableImg = global::AlleMex.Properties.Resources.btn03_4;
@@ -185,7 +185,7 @@ namespace AlleMex
             this.StartBtn.UIParent = this;
             this.StartBtn.SetStatus(BtnStatus.Disable);
             this.StartBtn.Click += new EventHandler(this.OnBtnClick);
-            this.CloseBtn.Normalmg = global::AlleMex.Properties.Resources.close_1;
+            this.CloseBtn.NormalImg = global::AlleMex.Properties.Resources.close_1;
             this.CloseBtn.HoverImg = global::AlleMex.Properties.Resources.close_2;
             this.CloseBtn.PressedImg = global::AlleMex.Properties.Resources.close_3;
             this.CloseBtn.Location = new System.Drawing.Point(752, 10);

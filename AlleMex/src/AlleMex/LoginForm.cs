@@ -429,7 +429,7 @@ namespace AlleMex
             this.CloseWebBtn.Image = global::AlleMex.Properties.Resources.close_1;
             this.CloseWebBtn.Location = new System.Drawing.Point(636, 105);
             this.CloseWebBtn.Name = "CloseWebBtn";
-            this.CloseWebBtn.Normalmg = null;
+            this.CloseWebBtn.NormalImg = null;
             this.CloseWebBtn.PressedImg = null;
             this.CloseWebBtn.Size = new System.Drawing.Size(24, 24);
             this.CloseWebBtn.TabIndex = 9;
@@ -441,7 +441,7 @@ namespace AlleMex
             this.GuestBtn.HoverImg = null;
             this.GuestBtn.Location = new System.Drawing.Point(512, 250);
             this.GuestBtn.Name = "GuestBtn";
-            this.GuestBtn.Normalmg = null;
+            this.GuestBtn.NormalImg = null;
             this.GuestBtn.PressedImg = null;
             this.GuestBtn.Size = new System.Drawing.Size(114, 108);
             this.GuestBtn.TabIndex = 7;
@@ -452,7 +452,7 @@ namespace AlleMex
             this.MoloBtn.HoverImg = null;
             this.MoloBtn.Location = new System.Drawing.Point(350, 250);
             this.MoloBtn.Name = "MoloBtn";
-            this.MoloBtn.Normalmg = null;
+            this.MoloBtn.NormalImg = null;
             this.MoloBtn.PressedImg = null;
             this.MoloBtn.Size = new System.Drawing.Size(114, 108);
             this.MoloBtn.TabIndex = 6;
@@ -463,7 +463,7 @@ namespace AlleMex
             this.FbBtn.HoverImg = null;
             this.FbBtn.Location = new System.Drawing.Point(184, 250);
             this.FbBtn.Name = "FbBtn";
-            this.FbBtn.Normalmg = null;
+            this.FbBtn.NormalImg = null;
             this.FbBtn.PressedImg = null;
             this.FbBtn.Size = new System.Drawing.Size(114, 108);
             this.FbBtn.TabIndex = 5;

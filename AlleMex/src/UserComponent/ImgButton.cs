@@ -29,7 +29,7 @@ namespace UserComponent
             set { this.Parent = value; }
         }
         [Description("Normal Image"), Category("Custom Data")]
-        public Image Normalmg
+        public Image NormalImg
         {
             get { return m_NormalImg; }
             set { m_NormalImg = value; }
@@ -64,7 +64,7 @@ namespace UserComponent
             switch(m_BtnStatus)
             {
                 case BtnStatus.Normal:
-                    Image = Normalmg;
+                    Image = NormalImg;
                     break;
                 case BtnStatus.Hover:
                     Image = HoverImg;
