@@ -87,7 +87,7 @@ public class StandInTests
         string app = ControlMgr.Instance.m_AppPath;
         File.WriteAllText(app + "update/check.ini", "1.0.0\n");
         File.WriteAllText(app + "BelveDor.exe", "installed build");
-        ControlMgr.Instance.m_UpdateFilesFinised = false;
+        ControlMgr.Instance.m_UpdateFilesFinished = false;
         window.Show();
         var start = Field<UserComponent.ImgButton>(window, "StartBtn");
         Pump(() => start.Enabled);
@@ -146,7 +146,7 @@ public class StandInTests
     public void LoginDataFromTheCommandLineStartsTheGameFromTheStartButton()
     {
         var window = Install("user01:token");
-        ControlMgr.Instance.m_UpdateFilesFinised = true;
+        ControlMgr.Instance.m_UpdateFilesFinished = true;
         ControlMgr.Instance.SetIPCountry();
         var start = Field<UserComponent.ImgButton>(window, "StartBtn");
         start.SetStatus(UserComponent.BtnStatus.Normal);

@@ -109,7 +109,7 @@ namespace AlleMex
                 this.TotalProgress.Value = DlMgr.GetTotalProgress();
                 this.FilesProgressLb.Text = DlMgr.GetFilesProgressStr();
             }
-            if (ControlMgr.Instance.m_UpdateFilesFinised && this.StartBtn.GetBtnStatus() == BtnStatus.Disable)
+            if (ControlMgr.Instance.m_UpdateFilesFinished && this.StartBtn.GetBtnStatus() == BtnStatus.Disable)
             {
                 this.WaitingIcon.Visible = false;
                 this.StartBtn.SetStatus(BtnStatus.Normal);

@@ -28,7 +28,7 @@ namespace AlleMex {
 		public int m_CurMoloIndex = 1;
 		public bool m_bClassicVisible = false;
 		public bool m_FileDownloading = false;
-		public bool m_UpdateFilesFinised = false;
+		public bool m_UpdateFilesFinished = false;
 		public bool m_bOldOS = false;
 
 		public CheckResult m_ChkResult;
@@ -42,7 +42,7 @@ namespace AlleMex {
 			m_WebMgr = new WebMgr();
 			m_VerCheckMgr = new VerCheckMgr();
 			m_ExtractClassic = false;
-			m_UpdateFilesFinised = false;
+			m_UpdateFilesFinished = false;
 		}
 		
 		public static ControlMgr Instance {
@@ -125,7 +125,7 @@ namespace AlleMex {
 				m_Thread.Start();
 			}
 			else {
-				m_UpdateFilesFinised = true;
+				m_UpdateFilesFinished = true;
 				Instance.m_ChkResult = CheckResult.Pass;
 			}
 		}
@@ -181,9 +181,7 @@ namespace AlleMex {
 			IpInfo info = new IpInfo();
 
 			try {
-				WebResult IpData = default(WebResult);
-
-				IpData = m_WebMgr.Get("http://ipinfo.io/geo", 5000);
+				WebResult IpData = m_WebMgr.Get("http://ipinfo.io/geo", 5000);
 				if(!string.IsNullOrEmpty(IpData.Error)) {
 					return string.Empty;
 				}
@@ -275,7 +273,7 @@ namespace AlleMex {
 			m_ChkResult = m_VerCheckMgr.VerCheck(UpdateData);
 
 			if (m_ChkResult == CheckResult.Pass) {
-				m_UpdateFilesFinised = true;
+				m_UpdateFilesFinished = true;
 				return;
 			}
 			if (m_ChkResult == CheckResult.FileNotFound) {
@@ -292,7 +290,7 @@ namespace AlleMex {
 
 				m_FileDownloading = true;
 				if (m_FileDLMgr.StartDownloadAllFiles()) {
-					m_UpdateFilesFinised = true;
+					m_UpdateFilesFinished = true;
 					File.WriteAllText(Instance.m_AppPath + "update/check.ini", UpdateData);
 					string interruptPath = Instance.m_AppPath + "update/Interrupt.ini";
 					if (File.Exists(interruptPath)) {

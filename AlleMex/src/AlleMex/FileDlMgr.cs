@@ -29,7 +29,7 @@ namespace AlleMex {
 		
 		private long m_PreRcvBytes = 0;
 		private long m_CurRcvBytes = 0;
-		private long m_TotalRcvBytess = 0;
+		private long m_TotalRcvBytes = 0;
 		private long m_TotalFilesBytes = 0;
 		private int m_FinishedCount = 0;
 		private System.Random m_Rnd;
@@ -42,11 +42,11 @@ namespace AlleMex {
 
 		public FileDlMgr() {
 			m_Rnd = new System.Random();
-			StartType NowStarType = ControlMgr.Instance.GetStartType();
-			if(NowStarType == StartType.Beta) {
+			StartType NowStartType = ControlMgr.Instance.GetStartType();
+			if(NowStartType == StartType.Beta) {
 				m_TotalUrlInfo.Add(new UrlInfo("https://cdn.game-mirror.example/RentetiaGlobal/RentetiaVietnam/Release/Windows/MELREMEX/", "Vietnam", DLType.WWW));
 				m_TotalUrlInfo.Add(new UrlInfo("http://mirror01.game-mirror.example/RentetiaGlobal/RentetiaVietnam/Release/Windows/MELREMEX/", "Akamin", DLType.WWW));
-			} else if(NowStarType == StartType.IR) {
+			} else if(NowStartType == StartType.IR) {
 				m_TotalUrlInfo.Add(new UrlInfo("http://beta12.game-mirror.example/RentetiaGlobal/RentetiaVietnam/Beta/Windows/MELREMEX/", "IR", DLType.WWW));
 			} else {
 				return;
@@ -254,7 +254,7 @@ namespace AlleMex {
 
 			DetailBytes = CurRcvBytes - m_CurRcvBytes;
 			m_CurRcvBytes = CurRcvBytes;
-			m_TotalRcvBytess += DetailBytes;
+			m_TotalRcvBytes += DetailBytes;
 			if(m_FinishedCount > 0) {
 				return (int)(((float)m_FinishedCount / (float)m_DlFilesInfo.Count) * 100.0f);
 			}
@@ -262,8 +262,8 @@ namespace AlleMex {
 		}
 
 		public long GetDeltaRcvBytes() {
-			long RtBytes = m_TotalRcvBytess - m_PreRcvBytes;
-			m_PreRcvBytes = m_TotalRcvBytess;
+			long RtBytes = m_TotalRcvBytes - m_PreRcvBytes;
+			m_PreRcvBytes = m_TotalRcvBytes;
 			return RtBytes;
 		}
 
