@@ -52,12 +52,12 @@ namespace Downloader
                     Stream ResStream = FTPRes.GetResponseStream();
 
                     byte[] Buffer = new byte[64 * 1024];
-                    MemoryStream MemString = new MemoryStream();
+                    MemoryStream MemStream = new MemoryStream();
 
                     int Length;
                     while ((Length = ResStream.Read(Buffer, 0, Buffer.Length)) > 0)
-                        MemString.Write(Buffer, 0, Length);
-                    Result = Encoding.UTF8.GetString(MemString.ToArray()).Trim();
+                        MemStream.Write(Buffer, 0, Length);
+                    Result = Encoding.UTF8.GetString(MemStream.ToArray()).Trim();
                     ResStream.Dispose(); FTPRes.Close();
                 }
                 catch (Exception e)
@@ -87,7 +87,7 @@ namespace Downloader
             while (m_CurUrlIndex < m_AllUrl.Count)
             {
                 FtpWebRequest DlRequest = null;
-                FileStream xxx = null;
+                FileStream DlFileStream = null;
                 try
                 {
                     m_Percentage = 0;
@@ -107,9 +107,9 @@ namespace Downloader
                     DlRequest.Credentials = new NetworkCredential("anonymous", "");
                     DlRequest.UseBinary = true;
                     DlRequest.UsePassive = true;
-                    Stream ResStream = (DlRequest.GetResponse() as FtpWebResponse).GetResponseStream();
+                    Stream ResStream = DlRequest.GetResponse().GetResponseStream();
                     // File Download
-                    xxx = new FileStream(TempPath, FileMode.Create);
+                    DlFileStream = new FileStream(TempPath, FileMode.Create);
                     byte[] Buffer = new byte[1024];
                     int Length = 0;
                     while (true)
@@ -121,17 +121,17 @@ namespace Downloader
                             m_CurRcvBytes = m_FileSize;
                             m_Percentage = 100;
                             ResStream.Flush(); ResStream.Dispose(); ResStream.Close();
-                            xxx.Flush(); xxx.Dispose(); xxx.Close();
-                            xxx = null;
+                            DlFileStream.Flush(); DlFileStream.Dispose(); DlFileStream.Close();
+                            DlFileStream = null;
                             break;
                         }
                         else
                         {
-                            xxx.Write(Buffer, 0, Length);
-                            if (xxx.Length == 0 || m_FileSize == 0)
+                            DlFileStream.Write(Buffer, 0, Length);
+                            if (DlFileStream.Length == 0 || m_FileSize == 0)
                                 m_Percentage = 0;
                             else
-                                m_Percentage = (int)(((float)xxx.Length / (float)m_FileSize) * 100);
+                                m_Percentage = (int)(((float)DlFileStream.Length / (float)m_FileSize) * 100);
                         }
                     }
                     if (string.IsNullOrEmpty(FileMD5) == true)
@@ -144,7 +144,7 @@ namespace Downloader
                 catch (Exception e)
                 {
                     ErrorCode = e.Message;
-                    xxx?.Dispose();
+                    DlFileStream?.Dispose();
                     DlRequest?.Abort();
                 }
                 if (string.IsNullOrEmpty(ErrorCode))
