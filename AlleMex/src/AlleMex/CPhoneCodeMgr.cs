@@ -48,8 +48,8 @@ namespace AlleMex
             if (string.IsNullOrEmpty(sPassword ))
                 aData.password = "" ;
             else
-                aData.password = getAESCode(sPassword, "KEY_HERE", aNow.ToString("HHmmssdd"));
-            aData.aes = getAESCode(sPhoneNum, "KEY_HERE", aNow.ToString("HHmmssdd"));
+                aData.password = getDESCode(sPassword, "KEY_HERE", aNow.ToString("HHmmssdd"));
+            aData.aes = getDESCode(sPhoneNum, "KEY_HERE", aNow.ToString("HHmmssdd"));
             aData.date = aNow.ToString("yyyy-MM-dd HH:mm:ss");
             string apost = JsonConvert.SerializeObject(aData);
             apost = System.Uri.EscapeDataString(apost);      //进行post 数据编码
@@ -76,14 +76,14 @@ namespace AlleMex
         /// 获取DES编码方式
         /// </summary>
         /// <param name="str"></param>
-        /// <param name="aes_key"></param>
-        /// <param name="aes_iv"></param>
+        /// <param name="des_key"></param>
+        /// <param name="des_iv"></param>
         /// <returns></returns>
-        public static string getAESCode(string str, string aes_key, string aes_iv)
+        public static string getDESCode(string str, string des_key, string des_iv)
         {
             var DES = new DESCryptoServiceProvider();
-            byte[] key = Encoding.ASCII.GetBytes(aes_key);
-            byte[] iv = Encoding.ASCII.GetBytes(aes_iv);
+            byte[] key = Encoding.ASCII.GetBytes(des_key);
+            byte[] iv = Encoding.ASCII.GetBytes(des_iv);
             byte[] byStr = Encoding.UTF8.GetBytes(str);
             DES.Key = key;
             DES.IV = iv;
