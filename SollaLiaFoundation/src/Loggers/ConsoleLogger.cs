@@ -38,7 +38,7 @@ namespace SollaLia.Foundation.Loggers
             {
                 // Pooled objects are returned in Output or Error, so a spawned object must be
                 // enqueued exactly once.
-                var logObj = SollaLia.Foundation.Utilities.ObjectPool.Spawn<LogObject>();
+                var logObj = ObjectPool.Spawn<LogObject>();
                 logObj.Color = DebugColor;
                 logObj.Message = message;
                 logObj.Level = "DBUG";
@@ -54,7 +54,7 @@ namespace SollaLia.Foundation.Loggers
         {
             if (Level >= LogLevel.Info)
             {
-                var logObj = SollaLia.Foundation.Utilities.ObjectPool.Spawn<LogObject>();
+                var logObj = ObjectPool.Spawn<LogObject>();
                 logObj.Color = InfoColor;
                 logObj.Message = message;
                 logObj.Level = "INFO";
@@ -68,7 +68,7 @@ namespace SollaLia.Foundation.Loggers
         {
             if (Level >= LogLevel.Warn)
             {
-                var logObj = SollaLia.Foundation.Utilities.ObjectPool.Spawn<LogObject>();
+                var logObj = ObjectPool.Spawn<LogObject>();
                 logObj.Color = WarnColor;
                 logObj.Message = message;
                 logObj.Level = "WARN";
@@ -82,7 +82,7 @@ namespace SollaLia.Foundation.Loggers
         {
             if (Level >= LogLevel.Error)
             {
-                var logObj = SollaLia.Foundation.Utilities.ObjectPool.Spawn<LogObject>();
+                var logObj = ObjectPool.Spawn<LogObject>();
                 logObj.Color = ErrorColor;
                 logObj.Message = message;
                 logObj.Level = "EROR";
@@ -111,7 +111,7 @@ namespace SollaLia.Foundation.Loggers
                 Console.ForegroundColor = _defaultFgColor;
                 // After Despawn the object may be reused by another log call, so no field may be
                 // read past this point.
-                SollaLia.Foundation.Utilities.ObjectPool.Despawn(this);
+                ObjectPool.Despawn(this);
             }
 
             public void Error()
@@ -119,7 +119,7 @@ namespace SollaLia.Foundation.Loggers
                 Console.ForegroundColor = Color;
                 Console.Error.WriteLine($"[{LogTime:yyyy-MM-dd HH:mm:ss.fff}] [{Level}] [{ThreadId:D4}] - {Message}");
                 Console.ForegroundColor = _defaultFgColor;
-                SollaLia.Foundation.Utilities.ObjectPool.Despawn(this);
+                ObjectPool.Despawn(this);
             }
         }
     }

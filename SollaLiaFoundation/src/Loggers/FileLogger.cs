@@ -218,7 +218,7 @@ namespace SollaLia.Foundation.Loggers
         {
             if (Level >= LogLevel.Debug)
             {
-                var logObj = SollaLia.Foundation.Utilities.ObjectPool.Spawn<LogObject>();
+                var logObj = ObjectPool.Spawn<LogObject>();
                 // A delegate to this logger's WriteLine is stored so the pooled object can write
                 // without a reference to the logger type; it is cleared after use.
                 logObj.WriteLine = WriteLine;
@@ -234,7 +234,7 @@ namespace SollaLia.Foundation.Loggers
         {
             if (Level >= LogLevel.Info)
             {
-                var logObj = SollaLia.Foundation.Utilities.ObjectPool.Spawn<LogObject>();
+                var logObj = ObjectPool.Spawn<LogObject>();
                 logObj.WriteLine = WriteLine;
                 logObj.Message = message;
                 logObj.Level = "INFO";
@@ -248,7 +248,7 @@ namespace SollaLia.Foundation.Loggers
         {
             if (Level >= LogLevel.Warn)
             {
-                var logObj = SollaLia.Foundation.Utilities.ObjectPool.Spawn<LogObject>();
+                var logObj = ObjectPool.Spawn<LogObject>();
                 logObj.WriteLine = WriteLine;
                 logObj.Message = message;
                 logObj.Level = "WARN";
@@ -262,7 +262,7 @@ namespace SollaLia.Foundation.Loggers
         {
             if (Level >= LogLevel.Error)
             {
-                var logObj = SollaLia.Foundation.Utilities.ObjectPool.Spawn<LogObject>();
+                var logObj = ObjectPool.Spawn<LogObject>();
                 logObj.WriteLine = WriteLine;
                 logObj.Message = message;
                 logObj.Level = "EROR";
@@ -509,7 +509,7 @@ namespace SollaLia.Foundation.Loggers
             {
                 WriteLine(Message, Level, ThreadId, LogTime);
                 WriteLine = null;
-                SollaLia.Foundation.Utilities.ObjectPool.Despawn(this);
+                ObjectPool.Despawn(this);
             }
         }
 

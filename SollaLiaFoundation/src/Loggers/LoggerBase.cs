@@ -225,7 +225,7 @@ namespace SollaLia.Foundation.Loggers
             {
                 for (int i = 0; i < Loggers.Count; i++)
                 {
-                    ((Loggers[i] as IDisposable) as IDisposable)?.Dispose();
+                    (Loggers[i] as IDisposable)?.Dispose();
                 }
             }
 

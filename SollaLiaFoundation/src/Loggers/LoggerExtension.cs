@@ -118,17 +118,17 @@ namespace SollaLia.Foundation.Loggers
 
             stringBuilder.AppendLine($"{exception.GetType()}, {exception.Message}");
             // Extra fields are added only for these three exception types.
-            if (exception is ArgumentOutOfRangeException ex1)
+            if (exception is ArgumentOutOfRangeException outOfRangeException)
             {
-                stringBuilder.AppendLine($"ArgumentOutOfRangeException Value : {ex1.ActualValue}");
+                stringBuilder.AppendLine($"ArgumentOutOfRangeException Value : {outOfRangeException.ActualValue}");
             }
-            else if (exception is FileLoadException ex2)
+            else if (exception is FileLoadException fileLoadException)
             {
-                stringBuilder.AppendLine($"FileLoadException File : {ex2.FileName}");
+                stringBuilder.AppendLine($"FileLoadException File : {fileLoadException.FileName}");
             }
-            else if (exception is SocketException ex3)
+            else if (exception is SocketException socketException)
             {
-                stringBuilder.AppendLine($"SocketException ErrorCode : {ex3.SocketErrorCode}");
+                stringBuilder.AppendLine($"SocketException ErrorCode : {socketException.SocketErrorCode}");
             }
         }
     }

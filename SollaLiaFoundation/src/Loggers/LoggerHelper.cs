@@ -24,10 +24,10 @@ namespace SollaLia.Foundation.Loggers
             if (path != null)
             {
                 int length = path.Length;
-                int num = length;
-                while (--num >= 0)
+                int separatorIndex = length;
+                while (--separatorIndex >= 0)
                 {
-                    char c = path[num];
+                    char c = path[separatorIndex];
                     if (c == '\\' || c == '/' || c == ':')
                     {
                         break;
@@ -38,10 +38,10 @@ namespace SollaLia.Foundation.Loggers
                 {
                     // Example: "a/Foo.cs" has its last slash at 1, so length 8 gives Substring(2,
                     // 3) = "Foo".
-                    return path.Substring(num + 1, length - num - 4);
+                    return path.Substring(separatorIndex + 1, length - separatorIndex - 4);
                 }
 
-                return path.Substring(num + 1, length - num - 1);
+                return path.Substring(separatorIndex + 1, length - separatorIndex - 1);
             }
 
             // A null path gives null, which the caller's interpolation shows as nothing before the
