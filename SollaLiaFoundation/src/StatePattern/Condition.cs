@@ -15,7 +15,7 @@ namespace SollaLia.Foundation.StatePattern
     /// </summary>
     public interface IConditionEvent
     {
-        void OnTransition(StateMachine stateMachine, State transition, object data);
+        void OnTransition(StateMachine stateMachine, State nextState, object data);
     }
 
     /// <summary>
@@ -69,7 +69,7 @@ namespace SollaLia.Foundation.StatePattern
             return stateMachine.GetParameter<bool>(_hashcode);
         }
 
-        public void OnTransition(StateMachine stateMachine, State transition, object data)
+        public void OnTransition(StateMachine stateMachine, State nextState, object data)
         {
             stateMachine.SetParameter(_hashcode, false);
         }

@@ -44,7 +44,7 @@ namespace SollaLia.Foundation.StatePattern
             _transitions.Add(transition);
             // List.Sort is not stable, so transitions that share a priority may end up in any
             // order after each insert; lower Priority values sort first and are tested first.
-            _transitions.Sort(_comparsion);
+            _transitions.Sort(_comparison);
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace SollaLia.Foundation.StatePattern
         /// Ascending comparison: priority 0 is tested before priority 5, and negative priorities
         /// before both.
         /// </summary>
-        private static Comparison<Transition> _comparsion = (t1, t2) => t1.Priority.CompareTo(t2.Priority);
+        private static Comparison<Transition> _comparison = (t1, t2) => t1.Priority.CompareTo(t2.Priority);
     }
 
     /// <summary>
